@@ -58,8 +58,7 @@ namespace KBpPsindBD.Tests
         // Kills the process hard, as a fallen server, and starts a new one on the same port.
         public void Reiniciar()
         {
-            proceso.Kill();
-            proceso.WaitForExit();
+            Dispose();
             Iniciar();
         }
 
@@ -91,10 +90,8 @@ namespace KBpPsindBD.Tests
 
         public void Dispose()
         {
-            if (!proceso.HasExited)
-            {
-                proceso.Kill();
-            }
+            proceso.Kill();
+            proceso.WaitForExit();
         }
     }
 }
