@@ -391,9 +391,9 @@ namespace KBpPsindBD
             try
             {
                 object[] objMatriz = (object[])pArrPrograma;
-                object[] pDataOut;
-                com.BuscarPathProgramaArreglo(objMatriz, pStParams,pStTipUsua,pStCodUsua, out pDataOut);
-                pDataOUT = pDataOut;
+                object[] pDataOUTaux;
+                com.BuscarPathProgramaArreglo(objMatriz, pStParams,pStTipUsua,pStCodUsua, out pDataOUTaux);
+                pDataOUT = pDataOUTaux;
             }
             catch (FaultException e)
             {
