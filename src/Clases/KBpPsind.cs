@@ -88,7 +88,7 @@ namespace KBpPsindBD
             }
             object[] objMatriz;
 
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 objMatriz = (object[])Params;
             }
@@ -418,8 +418,7 @@ namespace KBpPsindBD
             try
             {
                 object[] objMatriz = (object[])pDataIN;
-                int acuse = com.GenerarRMT(objMatriz);
-                return acuse;
+                return com.GenerarRMT(objMatriz);
             }
             catch (FaultException e)
             {
